@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALDATIX.Core;
+using CK.Core;
 using JALDATIX.Plugin.Discoverer;
 using System.ComponentModel;
 
@@ -281,6 +281,7 @@ namespace JALDATIX.Plugin.Loader
             }
 
             _runnableServicesCollection.Clear();
+            _notRunnableServicesCollection.Clear();
             foreach( KeyValuePair<IServiceInfo, ServiceLoaderInfo> kv in _services )
             {
                 if( !_config.IsServiceDisabled( kv.Key.AssemblyQualifiedName ) && kv.Value.EnsureTypeLoaded() ) _runnableServicesCollection.Add( kv.Value );
@@ -313,9 +314,9 @@ namespace JALDATIX.Plugin.Loader
                             // Only references flagged MustExist make the plugin not runnable when
                             // the referenced service is missing; optional references are ignored
                             // here.
-                            if( ( serviceRef.Info.Requirements & RunningRequirement.MustExist ) != 0 )
+                            if( ( serviceRef.Info.Requirements & PluginRequirements.MustExist ) != 0 )
                             {
-                                if( !_runnableServicesCollection.Contains( serviceRef.Reference ) )
+                                if( !_runnableServicesCollection.Contains( serviceRef.Reference ) && !_notRunnablePluginsCollection.Contains( p ) )
                                 {
                                     HandleNotRunnablePlugin( p );
                                     recompute = true;

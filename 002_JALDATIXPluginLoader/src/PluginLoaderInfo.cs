@@ -180,6 +180,11 @@ namespace JALDATIX.Plugin.Loader
             get { return _runningRequired; }
         }
 
+        public IReadOnlyList<IPluginLoaderInfo> RunningRequired
+        {
+            get { return _runningRequired; }
+        }
+
         IReadOnlyList<IPluginLoaderInfo> IPluginLoaderInfo.RunningOptional
         {
             get { return _runningOptional; }
@@ -264,7 +269,7 @@ namespace JALDATIX.Plugin.Loader
             {
                 // Only an exact Running requirement counts here. ExpandTryStart tests the TryStart
                 // bit instead.
-                if( r.Info.Requirements == ServiceRequirements.Running )
+                if( r.Info.Requirements == PluginRequirements.Running )
                 {
                     PluginLoaderInfo impl = r.Reference.Implementation as PluginLoaderInfo;
                     if( !mustRun.Contains( impl ) )
@@ -310,7 +315,7 @@ namespace JALDATIX.Plugin.Loader
             {
                 // Any requirement that has the TryStart bit counts, but only when the service is
                 // in the loader's available services.
-                if( 0 != (r.Info.Requirements & ServiceRequirements.TryStart) && pluginLoader.ServicesAvailables.Contains( r.Reference ) )
+                if( 0 != (r.Info.Requirements & PluginRequirements.TryStart) && pluginLoader.ServicesAvailables.Contains( r.Reference ) )
                 {
 
                     PluginLoaderInfo impl = r.Reference.Implementation as PluginLoaderInfo;

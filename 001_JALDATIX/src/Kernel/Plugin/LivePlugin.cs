@@ -11,6 +11,7 @@ using JALDATIX.Plugin;
 using JALDATIX.Kernel;
 using JALDATIX.Kernel.Config;
 using CK.Core;
+using JALDATIX.Model;
 #endregion
 
 namespace JALDATIX.Kernel.Plugin
@@ -19,7 +20,7 @@ namespace JALDATIX.Kernel.Plugin
     /// <summary>
     /// Represents a live plugin (an instance of a plugin that is live).
     /// </summary>
-    internal class LivePlugin : ICVKLivePluginEditor
+    internal class PRIVOLIALivePlugin : ICVKLivePluginEditor
     {
         /// <summary>
         /// Folder name appended to the context's application data path to build StoragePath, which
@@ -34,7 +35,7 @@ namespace JALDATIX.Kernel.Plugin
         /// </summary>
         private class LiveReference
         {
-            public LivePlugin LivePlugin;
+            public PRIVOLIALivePlugin LivePlugin;
 
             public IServiceReferenceLoaderInfo Info;
         }
@@ -44,7 +45,7 @@ namespace JALDATIX.Kernel.Plugin
         /// The reference to the PluginStub that created this instance.
         /// Obtained via Stub property.
         /// </summary>
-        readonly PluginStub _stub;
+        readonly PRIVOLIAPluginStub _stub;
 
         /// <summary>
         /// The effectively instantiated plugin object.
@@ -57,10 +58,10 @@ namespace JALDATIX.Kernel.Plugin
         string _lastError;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="LivePlugin"/> class.
+        /// Initializes a new instance of the <see cref="PRIVOLIALivePlugin"/> class.
         /// </summary>
         /// <param name="stub">The stub.</param>
-        internal LivePlugin( PluginStub stub )
+        internal PRIVOLIALivePlugin( PRIVOLIAPluginStub stub )
         {
             _stub = stub;
             _configAccessor = new PluginConfigAccessor( this );
@@ -217,13 +218,17 @@ namespace JALDATIX.Kernel.Plugin
                     this.Context.RaiseError( _plugin, e, s );
                 }
             }
+            ICVKPlugin proxied = _plugin as ICVKPlugin;
+            if( proxied != null ) proxied.Proxy = this;
+            ICVKPluginEditor editor = _plugin as ICVKPluginEditor;
+            if( editor != null && _stub.LoaderInfo.AsEditorInfo != null ) editor.EditedProxy = Manager.FindLivePlugin( _stub.LoaderInfo.AsEditorInfo.EditorOf );
             if( _stub.LoaderInfo.AsEditorInfo != null )
             {
                 // An editor receives the configuration of the plugin it edits, but only when that
                 // plugin has a live instance.
                 if( _stub.LoaderInfo.AsEditorInfo.Info.EditedConfiguration )
                 {
-                    LivePlugin lp = Manager.FindLivePlugin( _stub.LoaderInfo.AsEditorInfo.Info.EditorOf );
+                    PRIVOLIALivePlugin lp = Manager.FindLivePlugin( _stub.LoaderInfo.AsEditorInfo.Info.EditorOf );
 
                     if( lp != null )
                     {
@@ -322,7 +327,7 @@ namespace JALDATIX.Kernel.Plugin
         {
             // Scans every running plugin's references and nulls those that point to this plugin,
             // matched by plugin id rather than by instance.
-            foreach( PluginStub s in _stub.Manager.Plugins )
+            foreach( PRIVOLIAPluginStub s in _stub.Manager.Plugins )
             {
                 if( s.Live != null )
                 {
@@ -380,7 +385,7 @@ namespace JALDATIX.Kernel.Plugin
             get { return _running; }
         }
 
-        internal PluginManager Manager
+        internal PRIVOLIAPluginManager Manager
         {
             get { return Stub.Manager; }
         }
@@ -395,7 +400,7 @@ namespace JALDATIX.Kernel.Plugin
         /// </remarks>
         public bool CanStart()
         {
-            LivePlugin culprit;
+            PRIVOLIALivePlugin culprit;
             return DoCanStart( out culprit, true );
         }
         /// <summary>
@@ -404,7 +409,7 @@ namespace JALDATIX.Kernel.Plugin
         /// <param name="culprit">Plugin that refuse to start.</param>
         /// <param name="recurse">True to recurse in referenced running plugins.</param>
         /// <returns>True if Start would succeed.</returns>
-        internal bool DoCanStart( out LivePlugin culprit, bool recurse )
+        internal bool DoCanStart( out PRIVOLIALivePlugin culprit, bool recurse )
         {
             culprit = null;
             // A running plugin can always start; culprit stays null in that case.
@@ -426,7 +431,7 @@ namespace JALDATIX.Kernel.Plugin
             {
                 if( recurse )
                 {
-                    LivePlugin other;
+                    PRIVOLIALivePlugin other;
                     // Checks only one level of required plugins: the recursive call passes false,
                     // so their own requirements are not visited.
                     foreach( IPluginLoaderInfo a in _stub.LoaderInfo.RunningRequired )
@@ -436,7 +441,7 @@ namespace JALDATIX.Kernel.Plugin
                         if( !other.DoCanStart( out culprit, false ) ) return false;
                     }
                 }
-                if( !_plugin.CanStart( ref _lastError ) )
+                if( !_plugin.CanStart( out _lastError ) )
                 {
                     // Guarantees a non-empty message whenever the plugin refuses, even if its
                     // CanStart left the error null or empty.
@@ -495,7 +500,7 @@ namespace JALDATIX.Kernel.Plugin
             Debug.Assert( Manager.StartStopHandling, "StartStopEnter must have been called at least once." );
             if( _running ) return true;
 
-            LivePlugin culprit;
+            PRIVOLIALivePlugin culprit;
             if( !DoCanStart( out culprit, true ) )
             {
                 // When a dependency is the culprit, its name and error are copied here so
@@ -534,7 +539,7 @@ namespace JALDATIX.Kernel.Plugin
         /// <returns>False if a required plugin has refused to start.</returns>
         private bool StartReferencedPlugins()
         {
-            LivePlugin r;
+            PRIVOLIALivePlugin r;
             IPluginLoaderInfo a;
             // A required plugin that fails aborts the start and leaves this plugin stopped;
             // plugins already started here remain running.
@@ -608,7 +613,7 @@ namespace JALDATIX.Kernel.Plugin
                 // all others where we are RunningRequired.
                 if( !internalCall && !Manager.PluginLoader.AllRunnables.Contains( _stub.LoaderInfo ) )
                 {
-                    LivePlugin r;
+                    PRIVOLIALivePlugin r;
                     foreach( IPluginLoaderInfo a in _stub.LoaderInfo.StoppedRequired )
                     {
                         r = Manager.FindLivePlugin( a );
@@ -641,7 +646,7 @@ namespace JALDATIX.Kernel.Plugin
         /// <summary>
         /// Gets the stub.
         /// </summary>
-        public PluginStub Stub
+        public PRIVOLIAPluginStub Stub
         {
             get
             {

@@ -14,6 +14,14 @@ namespace JALDATIX.Kernel.Plugin
 
         public abstract Panel CreatePanel( ConfigTypeDescriptor type, object o );
 
+        /// <summary>
+        /// Turns the type names back into flags.
+        /// </summary>
+        Panel JALDATIX.Plugin.IPluginEditor.CreatePanel( string[] type, object o )
+        {
+            return CreatePanel( (ConfigTypeDescriptor)System.Enum.Parse( typeof( ConfigTypeDescriptor ), string.Join( ", ", type ) ), o );
+        }
+
         public ICVKLivePluginProxy Proxy
         {
             get { return _proxy; }

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using JALDATIX.Core;
+using CK.Core;
 
 namespace JALDATIX.Kernel.Plugin
 {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
-using JALDATIX.Core;
+using CK.Core;
 using System.Windows.Forms;
 using JALDATIX.Kernel;
+using JALDATIX.Plugin;
+using JALDATIX.Plugin.Loader;
 
 namespace JALDATIX.Kernel.Plugin
 {
@@ -13,6 +15,7 @@ namespace JALDATIX.Kernel.Plugin
     {
         Context _ctx;
         PluginInfoLayer _pluginInfoLayer;
+        PluginLoader _pluginLoader;
 
         /// <summary>
         /// plugin => livePlugin for all plugins, whether they are runnable or not
@@ -32,6 +35,7 @@ namespace JALDATIX.Kernel.Plugin
         {
             _ctx = ctx;
             _pluginInfoLayer = new PluginInfoLayer( this );
+            _pluginLoader = new PluginLoader( _pluginInfoLayer.ConfigManager );
             _plugins = new Dictionary<Guid, PRIVOLIAPluginStub>( );
             _runnablePlugins = new Dictionary<Guid, PRIVOLIAPluginStub>( );
             _categoryManager = new PRIVOLIACategoryManager( this );
@@ -152,8 +156,9 @@ namespace JALDATIX.Kernel.Plugin
 
             ConfigPluginStatus status;
 
-            // Changes only happen after AutoStart has run; before that nothing is live yet.
-            if( _hasRunOnce && _runnablePlugins.Count > 0 )
+            // Live plugins exist from the first discovery on, started or not, so the previous
+            // runnable set is torn down before it is rebuilt.
+            if( _runnablePlugins.Count > 0 )
             {
 
                 List<PRIVOLIAPluginStub> notRunnableMustDie = null;
@@ -253,6 +258,15 @@ namespace JALDATIX.Kernel.Plugin
         }
 
         /// <summary>
+        /// The loader's view of the same discovery: live plugins start, stop and wire their
+        /// services through it.
+        /// </summary>
+        internal PluginLoader PluginLoader
+        {
+            get { return _pluginLoader; }
+        }
+
+        /// <summary>
         /// returns null if not running
         /// </summary>
         internal PRIVOLIALivePlugin GetService( Type t )
@@ -277,6 +291,14 @@ namespace JALDATIX.Kernel.Plugin
 
             PRIVOLIAPluginStub result;
             return _runnablePlugins.TryGetValue( impl.Info.PluginId, out result ) ? result.LiveInternal : null;
+        }
+
+        /// <summary>
+        /// Translates a loader info into its PRIVOLIALivePlugin, by plugin id.
+        /// </summary>
+        internal PRIVOLIALivePlugin FindLivePlugin( IPluginLoaderInfo impl )
+        {
+            return impl == null ? null : FindLivePlugin( impl.Info.PluginId );
         }
 
         internal PRIVOLIALivePlugin FindLivePlugin( Guid pluginId )

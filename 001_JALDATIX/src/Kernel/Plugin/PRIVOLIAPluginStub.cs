@@ -1,5 +1,6 @@
 using System;
-using JALDATIX.Core;
+using CK.Core;
+using JALDATIX.Plugin;
 
 namespace JALDATIX.Kernel.Plugin
 {
@@ -65,8 +66,26 @@ namespace JALDATIX.Kernel.Plugin
                     {
                         _livePlugin.Stop();
                     }
+                    _manager.PluginLoader.ChangePluginStatus( _infoExtended.Info.PluginId, current, value );
                     _manager.PluginInfoLayer.ChangePluginStatus( _infoExtended.Info.PluginId, current, value );
                 }
+            }
+        }
+
+        /// <summary>
+        /// The loader's view of this plugin, looked up by id since each discovery builds new ones;
+        /// the editor's view when the plugin is an editor.
+        /// </summary>
+        public IPluginLoaderInfo LoaderInfo
+        {
+            get
+            {
+                IPluginLoaderInfo found = null;
+                foreach( IPluginLoaderInfo p in _manager.PluginLoader.ExistingPlugins )
+                {
+                    if( p.Info.PluginId == _infoExtended.Info.PluginId ) found = p;
+                }
+                return found;
             }
         }
 

@@ -107,9 +107,24 @@ namespace JALDATIX.Kernel.Plugin
             return new ReadOnlyListOnIList<IServiceInfo>( list.ToArray() );
         }
 
-        public class ServiceReferenceInfo : IServiceReferenceInfo
+        public class ServiceReferenceInfo : JALDATIX.Plugin.Discoverer.IServiceReferenceInfo
         {
             public readonly PluginDiscoveredInfo Owner;
+            internal ServiceInfo _reference;
+
+            JALDATIX.Plugin.Discoverer.IPluginInfo JALDATIX.Plugin.Discoverer.IServiceReferenceInfo.Owner
+            {
+                get { return Owner; }
+            }
+
+            /// <summary>
+            /// The service of the property's type, set by the discoverer.
+            /// </summary>
+            JALDATIX.Plugin.Discoverer.IServiceInfo JALDATIX.Plugin.Discoverer.IServiceReferenceInfo.Reference
+            {
+                get { return _reference; }
+            }
+
             PropertyInfo _property;
             Type _refType;
             PluginRequirements _requirements;

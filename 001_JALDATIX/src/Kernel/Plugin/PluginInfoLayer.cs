@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALDATIX.Core;
-using JALDATIX.SharedDic;
+using CK.Core;
+using PRIVOLIA.Kernel.SharedDictionary;
 using JALDATIX.Kernel.Config;
 
 namespace JALDATIX.Kernel.Plugin
@@ -64,6 +64,11 @@ namespace JALDATIX.Kernel.Plugin
             _serviceNameMap = new Dictionary<string, PluginDiscoveredInfo>();
             _serviceMap = new Dictionary<Type, PluginDiscoveredInfo>();
             _editorMap = new IReadOnlyList<IPluginInfoExtended>[11];
+        }
+
+        internal PRIVOLIAPluginManager Manager
+        {
+            get { return _manager; }
         }
 
         internal ConfigManager ConfigManager
@@ -314,7 +319,7 @@ namespace JALDATIX.Kernel.Plugin
                         {
                             foreach( IServiceReferenceInfo serviceRef in runnable.ServiceReferences )
                             {
-                                if( (serviceRef.Requirements & ServiceReferenceRequirement.Runtime) != 0 )
+                                if( (serviceRef.Requirements & PluginRequirements.Runtime) != 0 )
                                 {
                                     if( !_runnableServices.ContainsKey( serviceRef.ResolvedType ) )
                                     {
