@@ -29,7 +29,7 @@ namespace PRIVOLIA.Tests
             _eventCode = false;
         }
 
-        [TestFixtureSetUp]
+        [OneTimeSetUp]
         public void Init()
         {
             // Runs once per fixture; the per-test reset above is what the assertions rely on.

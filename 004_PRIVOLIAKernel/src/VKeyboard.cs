@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using PRIVOLIA.Kernel.SharedDictionary;
 using PRIVOLIA.Kernel.Common;
+using CK.Core;
 using System.Xml;
 
 namespace PRIVOLIA.Kernel
@@ -12,7 +13,7 @@ namespace PRIVOLIA.Kernel
 	/// Virtual keyboard contains keys. Keys are eventually grouped in zones that helps managing
 	/// keyboards by partition.
 	/// </summary>
-	public class VKeyboard : XmlContextSerializable
+	public class VKeyboard : XmlContextSerializable, JALDATIX.Model.IKeyboard
 	{
 		List<String>						_modes;
 		PRIVOLIA.Kernel.Common.IReadOnlyList<String>	_readOnlyModes;
@@ -355,11 +356,16 @@ namespace PRIVOLIA.Kernel
 
 
 		public VKeyboardLayout	CurrentLayout								{ get { return Layouts.CurrentLayout; } set { Layouts.CurrentLayout = value;	} }
+		JALDATIX.Model.IKeyboardLayout JALDATIX.Model.IKeyboard.CurrentLayout		{ get { return CurrentLayout; } }
 
 		/// <summary>
 		/// Gets the <see cref="PRIVOLIAContext"/> associated to this keyboard.
 		/// </summary>
 		public PRIVOLIAContext		Context										{ get { return Holder; } }
+		/// <summary>
+		/// Gets the <see cref="PRIVOLIAContext"/> associated to this keyboard.
+		/// </summary>
+		public PRIVOLIAContext		PRIVOLIAContext								{ get { return Holder; } }
 
 		/// <summary>
 		/// Gets the name of the Keyboard
@@ -459,8 +465,8 @@ namespace PRIVOLIA.Kernel
 				_modes.Remove( previousMode );
 				if( CurrentMode.HasMode( previousMode ) )
 				{
-					CurrentMode.RemoveOne( previousMode );
-					CurrentMode.AddOne( newMode );
+					_currentMode.RemoveOne( previousMode );
+					_currentMode.AddOne( newMode );
 				}
 
 				if( ModeRenamed != null ) ModeRenamed( this, new VKeyboardModeRenamedEventArgs( this, previousMode, newMode ) );

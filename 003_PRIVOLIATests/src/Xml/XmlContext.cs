@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using PRIVOLIA;
 using PRIVOLIA.Kernel;
-using PRIVOLIA.SharedDic;
+using PRIVOLIA.Kernel.SharedDictionary;
 namespace PRIVOLIA.Tests.Xml
 {
 
