@@ -33,7 +33,6 @@ namespace JALDATIX
     /// <summary>
     /// The configured status of a plugin, one enum for both plugin generations.
     /// </summary>
-    [Flags]
     public enum ConfigPluginStatus
     {
         NotRunning = 0,

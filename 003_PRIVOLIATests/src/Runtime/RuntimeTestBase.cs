@@ -33,8 +33,13 @@ namespace PRIVOLIA.Tests.Runtime
 
         protected Context NewContext()
         {
+            return Discover( new Context() );
+        }
+
+        protected Context Discover( Context ctx )
+        {
             File.WriteAllText( Path.Combine( PluginDirectory, "NotAnAssembly.dll" ), "This is not an assembly." );
-            _ctx = new Context();
+            _ctx = ctx;
             _ctx.PluginManager.Discoverer.Discover( new DirectoryInfo( PluginDirectory ), false );
             return _ctx;
         }
