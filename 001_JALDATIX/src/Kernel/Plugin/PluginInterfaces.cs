@@ -18,11 +18,11 @@ namespace JALDATIX.Kernel.Plugin
         User = 2,
         Context = 4,
         Keyboard = 8,
-        KeyboardZone = 16,
+        Zone = 16,
         Key = 32,
         ActualKey = 64,
         KeyboardLayout = 128,
-        KeyboardZoneLayout = 256,
+        ZoneLayout = 256,
         KeyLayout = 512,
         ActualKeyLayout = 1024
     }
