@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
 using JALDATIX.Plugin.Discoverer;
@@ -36,26 +35,6 @@ namespace JALDATIX.Plugin
     /// </summary>
     public interface IPluginLoader
     {
-        event EventHandler<CancelEventArgs> RecomputingRunnables;
-        event EventHandler LoaderDone;
-        IPluginDiscoverer Discoverer { get; }
-        IReadOnlyCollection<IPluginLoaderInfo> ExistingPlugins { get; }
-        IReadOnlyCollection<IPluginLoaderInfo> AllRunnables { get; }
-        IReadOnlyCollection<IPluginLoaderInfo> PluginsRunnable { get; }
-        IReadOnlyCollection<IPluginLoaderInfo> PluginsNotRunnable { get; }
-        IReadOnlyCollection<IPluginEditorLoaderInfo> EditorsRunnable { get; }
-        IReadOnlyCollection<IPluginEditorLoaderInfo> EditorsNotRunnable { get; }
-        IReadOnlyCollection<IServiceLoaderInfo> ServicesAvailables { get; }
-        IReadOnlyCollection<IServiceLoaderInfo> ServicesUnavailable { get; }
-        IReadOnlyList<IPluginEditorLoaderInfo> RunnableEditorsFor( string[] typeDescriptor );
-        ConfigPluginStatus GetPluginStatus( IPluginLoaderInfo loaderInfo );
-        IPluginLoaderInfo GetServiceImplementation( string AQN );
-        IPluginLoaderInfo GetServiceImplementation( Type t );
-        /// <summary>
-        /// A writer of the configuration; the runnable sets are recomputed when the last one is
-        /// disposed.
-        /// </summary>
-        IPluginLoaderConfigurationWriter AcquireConfigWriter();
     }
 
     /// <summary>

@@ -88,16 +88,6 @@ namespace PRIVOLIA.Kernel.SharedDictionary
         }
 
         /// <summary>
-        /// Gets the identifiers of the plugins that hold data for an object (empty when none).
-        /// </summary>
-        internal IEnumerable<Guid> GetPluginIds( object o )
-        {
-            Dictionary<Guid, FinalDictionary> plugins;
-            if( _objects.TryGetValue( o, out plugins ) ) return plugins.Keys;
-            return new Guid[0];
-        }
-
-        /// <summary>
         /// Sets (or removes, when value is null) a value of the pair of a dictionary and raises <see cref="Updated"/>.
         /// The dictionary is registered when its pair has none (it may have been dropped by <see cref="Remove"/>).
         /// </summary>

@@ -18,21 +18,19 @@ namespace PRIVOLIA.Kernel.SharedDictionary
         }
 
         /// <summary>
-        /// Gets or sets the key of the value.
+        /// Gets the key of the value.
         /// </summary>
         public string Key
         {
             get { return _key; }
-            set { _key = value; }
         }
 
         /// <summary>
-        /// Gets or sets the assembly qualified name of the type of the value.
+        /// Gets the assembly qualified name of the type of the value.
         /// </summary>
         public string AssemblyQualifiedName
         {
             get { return _assemblyQualifiedName; }
-            set { _assemblyQualifiedName = value; }
         }
     }
 }

@@ -64,7 +64,7 @@ namespace JALDATIX.Kernel.Plugin
         }
 
         /// <summary>
-        /// Null when the attribute was given no category.
+        /// Empty when the attribute does not set any category; null when it sets a null or empty array.
         /// </summary>
         public IReadOnlyList<string> Categories
         {
