@@ -41,6 +41,7 @@ namespace PRIVOLIA.Kernel
 			_keyboards = new List<VKeyboard>();
 			_readOnlyKeyboards = new ReadOnlyListOnIList<VKeyboard>( _keyboards );
 			_skippedFragments = new SkippedFragments();
+			SharedDic.Updated += OnSharedDicUpdated;
 		}
 
 		#endregion
@@ -174,7 +175,7 @@ namespace PRIVOLIA.Kernel
 		}
 
 		/// <summary>
-		/// Replaces the keyboards of this context by the ones saved in the file.
+		/// Replaces the keyboards and the plugin data of this context by the ones saved in the file.
 		/// Configuration of plugins that can not run is kept aside and saved back by <see cref="ContextSave"/>.
 		/// </summary>
 		public void ContextLoad( string path )
@@ -184,8 +185,18 @@ namespace PRIVOLIA.Kernel
 
 		void Load( Stream s )
 		{
+			SharedDic.Remove( this, true );
+			_skippedFragments = new SkippedFragments();
 			SharedDictionaryReader dicReader = new SharedDictionaryReader( SharedDic, _skippedFragments, _pluginManager.PluginInfoLayer );
 			using( XmlReader r = XmlReader.Create( s, dicReader.StandardReaderSettings ) ) Read( r, dicReader );
+		}
+
+		/// <summary>
+		/// A value set for (object, plugin) replaces the fragment that was skipped for it.
+		/// </summary>
+		void OnSharedDicUpdated( object sender, JALDATIX.Kernel.Config.ConfigChangedEventArgs e )
+		{
+			_skippedFragments.Remove( e.Entry.Obj, e.Entry.PluginId );
 		}
 
 		/// <summary>

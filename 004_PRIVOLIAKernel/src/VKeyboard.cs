@@ -233,13 +233,10 @@ namespace PRIVOLIA.Kernel
 		/// <returns>The zone corresponding to the name.</returns>
 		public VKeyboardZone FindOrCreateZone( string name )
 		{
-            // The lookup uses the raw name, but the zone is stored under ValidZoneName(name); when
-            // that changes the name, a later call with the same raw name misses and calls
-            // ValidZoneName again.
             VKeyboardZone z;
+            name = VKeyboardZone.ValidZoneName(name);
             if (!_zones.TryGetValue(name, out z))
             {
-                name = VKeyboardZone.ValidZoneName(name);
                 z = new VKeyboardZone(this, name);
                 _zones.Add(name, z);
                 OnZoneAdded(z);

@@ -53,6 +53,8 @@ namespace PRIVOLIA.Kernel
 
 		JALDATIX.Model.IKeyboard JALDATIX.Model.IKeyboardZoneLayout.Keyboard { get { return VKeyboard; } }
 
+		JALDATIX.Model.IKeyboardZone JALDATIX.Model.IKeyboardZoneLayout.Zone { get { return Zone; } }
+
 		/// <summary>
 		/// Gets the name of this zone layout: the name of its zone.
 		/// </summary>

@@ -60,6 +60,11 @@ namespace JALDATIX.Model
         /// Gets the keyboard of this zone layout.
         /// </summary>
         IKeyboard Keyboard { get; }
+
+        /// <summary>
+        /// Gets the zone of this zone layout.
+        /// </summary>
+        IKeyboardZone Zone { get; }
     }
 
     /// <summary>

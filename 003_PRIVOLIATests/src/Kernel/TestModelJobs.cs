@@ -77,7 +77,7 @@ namespace PRIVOLIA.Tests.Kernel
         }
 
         [Test]
-        public void PressingAKeyRaisesDownThenUp()
+        public void PressingAKeyRaisesDownUpThenPressed()
         {
             VKeyboard kb = new PRIVOLIAContext().Add( new VKeyboard( "kb" ) );
             kb.AddMode( "Shift" );
@@ -92,8 +92,16 @@ namespace PRIVOLIA.Tests.Kernel
             List<string> sent = new List<string>();
             kb.KeyDown += delegate( object s, VKeyInteractionEventArgs e ) { Assert.IsTrue( e.Key == k ); sent.AddRange( e.ActualKey.OnKeyDownCommands ); };
             kb.KeyUp += delegate( object s, VKeyInteractionEventArgs e ) { sent.AddRange( e.ActualKey.OnKeyUpCommands ); };
+            kb.KeyPressed += delegate( object s, VKeyInteractionEventArgs e ) { sent.Add( e.ActualKey == shifted ? "pressed" : "?" ); };
             k.Press();
-            Assert.IsTrue( String.Join( ",", sent.ToArray() ) == "A-down,A-up" );
+            Assert.IsTrue( String.Join( ",", sent.ToArray() ) == "A-down,A-up,pressed" );
+        }
+
+        [Test]
+        public void FindOrCreateZoneFindsAZoneByAnUntrimmedName()
+        {
+            VKeyboard kb = new PRIVOLIAContext().Add( new VKeyboard( "kb" ) );
+            Assert.IsTrue( kb.FindOrCreateZone( " Z " ) == kb.FindOrCreateZone( " Z " ) );
         }
     }
 }

@@ -150,5 +150,43 @@ namespace PRIVOLIA.Tests.Runtime
             Dictionary.Add( key, Configured, "Color", "red" );
             Assert.IsTrue( (string)config.FindClosestValue( "Color", key.Current ) == "red" );
         }
+
+        [Test]
+        public void ClosestValueOfAKeyConsultsItsZone()
+        {
+            PRIVOLIAContext ctx = new PRIVOLIAContext();
+            ctx.LoadDefaultXml();
+            Discover( ctx );
+            VKeyboardZone zone = ctx.CurrentKeyboard.FindOrCreateZone( "Zone" );
+            VKey key = new VKey();
+            zone.Add( key );
+            IPluginConfigAccessor config = Stub( Configured ).Live.Config;
+            config[zone]["Color"] = "green";
+            Assert.IsTrue( (string)config.FindClosestValue( "Color", key ) == "green" && (string)config.FindClosestValue( "Color", key.Current ) == "green" );
+        }
+
+        [Test]
+        public void LoadingReplacesPluginDataAndASetValueIsSaved()
+        {
+            PRIVOLIAContext ctx = new PRIVOLIAContext();
+            ctx.LoadDefaultXml();
+            Discover( ctx );
+            string p = System.IO.Path.Combine( TestBase.TestFolder, "PRIVOLIATests.PluginData" );
+            ctx.ContextSave( p + "0.xml" );
+            Dictionary.Add( ctx, Configured, "Watch", "old" );
+            ctx.ContextSave( p + "1.xml" );
+            Stub( Configured ).Status = ConfigPluginStatus.Disabled;
+            ctx.ContextLoad( p + "1.xml" );
+            ctx.ContextLoad( p + "0.xml" );
+            ctx.ContextSave( p + "2.xml" );
+            Assert.IsFalse( System.IO.File.ReadAllText( p + "2.xml" ).Contains( "Watch" ), "a load replaces the plugin data" );
+
+            ctx.ContextLoad( p + "1.xml" );
+            Stub( Configured ).Status = ConfigPluginStatus.Manual;
+            Stub( Configured ).Live.Config.Context["Watch"] = "new";
+            ctx.ContextSave( p + "2.xml" );
+            ( (PRIVOLIAContext)Discover( new PRIVOLIAContext() ) ).ContextLoad( p + "2.xml" );
+            Assert.IsTrue( (string)Dictionary.GetFinalDictionary( _ctx, Configured )["Watch"] == "new" );
+        }
     }
 }

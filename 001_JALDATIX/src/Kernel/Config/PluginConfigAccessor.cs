@@ -130,9 +130,7 @@ namespace JALDATIX.Kernel.Config
             if( target is IKeyLayout )
             {
                 if( (val = Get( target as IKeyLayout )[key]) != null ) return val;
-                // Jumps from a key layout to its zone layout, so the zone itself is never
-                // consulted on this path.
-                target = (target as IKeyLayout).KeyboardZoneLayout;
+                target = (target as IKeyLayout).KeyboardZoneLayout.Zone;
             }
             if( target is IKeyboardZone )
             {
