@@ -253,6 +253,13 @@ namespace JALDATIX.Plugin.Loader
             _runnableEditorsCollection.Clear();
             _existingsCollection.Clear();
             _allRunnableCollection.Clear();
+            // Each recompute starts again from every discovered implementation of each service, in
+            // discovery order, since a plugin that was not runnable may be so again.
+            foreach( KeyValuePair<IServiceInfo, ServiceLoaderInfo> kv in _services )
+            {
+                foreach( IPluginInfo p in kv.Key.Implementations ) kv.Value.RemoveImplementation( _plugins[p] );
+                foreach( IPluginInfo p in kv.Key.Implementations ) kv.Value.AddImplementation( _plugins[p] );
+            }
             // The existing and runnable lists are rebuilt from the registration dictionaries, so
             // the existing list ends up holding each registered plugin and editor once, whatever
             // was added to it during registration.
@@ -265,7 +272,7 @@ namespace JALDATIX.Plugin.Loader
                     _runnablePluginsCollection.Add( kv.Value );
                     _allRunnableCollection.Add( kv.Value );
                 }
-                else _notRunnablePluginsCollection.Add( kv.Value );
+                else HandleNotRunnablePlugin( kv.Value );
             }
 
             foreach( KeyValuePair<IPluginEditorInfo, PluginEditorLoaderInfo> kv in _pluginEditors )
@@ -299,10 +306,10 @@ namespace JALDATIX.Plugin.Loader
                 foreach( PluginLoaderInfo p in _plugins.Values )
                 {
                     ConfigPluginStatus status = _config.GetPluginStatus( p.Info.PluginId, p.Info.DefaultPluginStatus );
-                    // A plugin is demoted when the user disabled it, its info has an error, or its
-                    // type cannot be loaded. The Contains check keeps a plugin that is already not
-                    // runnable from being handled twice.
-                    if( ( status == ConfigPluginStatus.Disabled || ( p.Info ).HasError || !p.EnsureTypeLoaded() ) && !_notRunnablePluginsCollection.Contains( p ) )
+                    // A plugin is demoted when the user disabled it, it could not be created, its info
+                    // has an error, or its type cannot be loaded. The Contains check keeps a plugin
+                    // that is already not runnable from being handled twice.
+                    if( ( status == ConfigPluginStatus.Disabled || ( status & ConfigPluginStatus.RuntimeError ) != 0 || ( p.Info ).HasError || !p.EnsureTypeLoaded() ) && !_notRunnablePluginsCollection.Contains( p ) )
                     {
                         HandleNotRunnablePlugin( p );
                         recompute = true;
@@ -359,16 +366,16 @@ namespace JALDATIX.Plugin.Loader
             {
                 s.Implementation = _config.BestServiceProvider( s );
             }
-            // Running requirements are computed only for the final runnable plugins, and stop
-            // requirements depend on them, so this must precede the stop-required computation
+            // Running requirements are computed only for the final runnable plugins and editors, and
+            // stop requirements depend on them, so this must precede the stop-required computation
             // below.
-            foreach( PluginLoaderInfo p in _runnablePluginsCollection )
+            foreach( PluginLoaderInfo p in _allRunnableCollection )
             {
                 p.ComputeRunningRequired( this );
                 p.ComputeRunningOptional( this );
             }
-            // Editors are appended to the per-type lists here without clearing the lists first, so
-            // every recompute adds the runnable editors again to the existing entries.
+            // The per-type lists are rebuilt from the runnable editors.
+            _editorsByTypeDescriptor.Clear();
             foreach( PluginEditorLoaderInfo e in _runnableEditorsCollection )
             {
                 foreach( string s in e.Info.EditableObjectTypes )
@@ -384,14 +391,14 @@ namespace JALDATIX.Plugin.Loader
             }
             // Compute the Stop required ordered list.
             Dictionary<IPluginLoaderInfo, List<IPluginLoaderInfo>> stopRequire = new Dictionary<IPluginLoaderInfo, List<IPluginLoaderInfo>>();
-            // Every runnable plugin gets an entry up front so each one receives a list from
-            // SetStopRequired, an empty one when nothing requires it.
-            foreach( PluginLoaderInfo p in _runnablePluginsCollection ) stopRequire.Add( p, new List<IPluginLoaderInfo>() );
+            // Every runnable plugin and editor gets an entry up front so each one receives a list
+            // from SetStopRequired, an empty one when nothing requires it.
+            foreach( PluginLoaderInfo p in _allRunnableCollection ) stopRequire.Add( p, new List<IPluginLoaderInfo>() );
             // This inverts RunningRequired: if p requires r to run, then p must stop when r stops,
             // so p is added to r's list. Example: A and B both require C, so C's stop list is [A,
             // B]. The lookup assumes every required plugin is itself runnable, otherwise the
             // indexer throws.
-            foreach( PluginLoaderInfo p in _runnablePluginsCollection )
+            foreach( PluginLoaderInfo p in _allRunnableCollection )
             {
                 foreach( IPluginLoaderInfo r in p.RunningRequired )
                 {
@@ -452,7 +459,8 @@ namespace JALDATIX.Plugin.Loader
                 // Registering the owner first guarantees the reference can be attached to a loader
                 // info even if the owner was not yet seen.
                 PluginLoaderInfo owner = RegisterPlugin( serviceRef.Owner );
-                srli = new ServiceReferenceLoaderInfo( serviceRef, RegisterService( serviceRef.Reference ), owner );
+                // A reference whose type could not be resolved has no service: its owner cannot run.
+                srli = new ServiceReferenceLoaderInfo( serviceRef, serviceRef.Reference != null ? RegisterService( serviceRef.Reference ) : null, owner );
                 _servicesReferences.Add( serviceRef, srli );
                 owner.AddServiceRef( srli );
             }
@@ -462,6 +470,9 @@ namespace JALDATIX.Plugin.Loader
         PluginLoaderInfo RegisterPlugin( IPluginInfo plugin )
         {
             PluginLoaderInfo p;
+            // An editor already registered is its editor info, with the references it owns.
+            PluginEditorLoaderInfo ed;
+            if( plugin.AsEditorInfo != null && _pluginEditors.TryGetValue( plugin.AsEditorInfo, out ed ) ) return ed;
             // The plugin is stored before its services are registered; RegisterService calls back
             // into RegisterPlugin for its implementations and would otherwise recurse without end.
             if( !_plugins.TryGetValue( plugin, out p ) )
@@ -485,10 +496,9 @@ namespace JALDATIX.Plugin.Loader
             foreach( ServiceLoaderInfo s in p.Services )
             {
                 s.RemoveImplementation( p );
-                // A service leaves the runnable list when at most one implementation remains after
-                // this removal. Because the list Remove and Add calls are not guarded, a service
-                // can end up in the not-runnable list more than once.
-                if( s.Implementations.Count <= 1 )
+                // A service leaves the runnable list, once, when no implementation remains after
+                // this removal.
+                if( s.Implementations.Count == 0 && !_notRunnableServicesCollection.Contains( s ) )
                 {
                     _runnableServicesCollection.Remove( s );
                     _notRunnableServicesCollection.Add( s );
@@ -513,9 +523,9 @@ namespace JALDATIX.Plugin.Loader
             _config.SetPluginStatus( guid, value );
 
             IPluginLoaderInfo pInfo = null;
-            // Only runnable plugins and editors are searched, so a status change for a plugin that
-            // is not runnable never triggers a recompute here.
-            foreach( var p in AllRunnables )
+            // Every existing plugin and editor is searched, so re-enabling a plugin that is not
+            // runnable recomputes too.
+            foreach( var p in ExistingPlugins )
             {
                 if( p.Info.PluginId == guid ) pInfo = p;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using JALDATIX.Plugin.Discoverer;
 using System.Diagnostics;
+using System.Linq;
 using CK.Core;
 
 namespace JALDATIX.Plugin.Loader
@@ -213,10 +214,11 @@ namespace JALDATIX.Plugin.Loader
 
         /// <summary>
         /// Clears the computed flags so that the Expand methods walk this plugin again instead of
-        /// reusing its old lists.
+        /// reusing its old lists, and makes it runnable until the recompute says otherwise.
         /// </summary>
         internal void BeforeRecomputeRunnables()
         {
+            _isRunnable = true;
             _runningRequiredCollection.Clear();
             _requiredComputed = false;
 
@@ -239,7 +241,7 @@ namespace JALDATIX.Plugin.Loader
                 {
                     // Does not stop at the first failure, so every reference gets its own load
                     // attempt.
-                    if( !r.Reference.EnsureTypeLoaded() ) allResolved = false;
+                    if( r.Reference == null || !r.Reference.EnsureTypeLoaded() ) allResolved = false;
                 }
                 return allResolved;
             }
@@ -275,11 +277,11 @@ namespace JALDATIX.Plugin.Loader
                     if( !mustRun.Contains( impl ) )
                     {
                         mustRun.Add( impl );
-                        // A plugin whose list is already computed adds that list instead of being
-                        // walked again.
+                        // A plugin whose list is already computed adds that list, deepest last as
+                        // the walk would, instead of being walked again.
                         if( impl._requiredComputed )
                         {
-                            foreach( PluginLoaderInfo p in impl._runningRequiredCollection )
+                            foreach( PluginLoaderInfo p in impl._runningRequired.Reverse() )
                             {
                                 if( mustRun.IndexOf( p ) < 0 ) mustRun.Add( p );
                             }

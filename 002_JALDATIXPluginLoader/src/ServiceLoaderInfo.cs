@@ -124,7 +124,7 @@ namespace JALDATIX.Plugin.Loader
         {
             if( _implementations.Count == 1 )
             {
-                _implementations = ReadOnlyListEmpty<IPluginLoaderInfo>.Empty;
+                if( _implementations[0] == info ) _implementations = ReadOnlyListEmpty<IPluginLoaderInfo>.Empty;
                 return;
             }
             // Going from two to one keeps the view over the backing list; the next

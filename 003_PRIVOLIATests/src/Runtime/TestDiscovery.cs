@@ -68,7 +68,8 @@ namespace PRIVOLIA.Tests.Runtime
             Assert.IsTrue( missing.Implementations.Count == 0 );
             string greetingService = Loader.ServicesAvailables.Single( s => s.Info.ServiceFullName == "PRIVOLIA.TestPlugins.IGreetingService" ).Info.AssemblyQualifiedName;
             Assert.IsTrue( Loader.GetServiceImplementation( greetingService ).Info.PluginId == Greeting );
-            Assert.IsTrue( Loader.RunnableEditorsFor( new[] { "Keyboard" } ).Single().Info.PluginId == GreetingEditor );
+            _ctx.PluginManager[Refuser].Status = ConfigPluginStatus.Disabled;
+            Assert.IsTrue( Loader.RunnableEditorsFor( new[] { "Keyboard" } ).Single().Info.PluginId == GreetingEditor, "once after a recompute" );
             Assert.IsTrue( Loader.RunnableEditorsFor( new[] { "Key" } ).Count == 0 );
         }
 

@@ -81,6 +81,45 @@ namespace PRIVOLIA.Tests.Runtime
         }
 
         [Test]
+        public void ReEnabledProviderRunsBeforeItsUser()
+        {
+            int stoped = 0;
+            Stub( GreetingUser ).Stoped += ( s, e ) => stoped++;
+            AutoStart( GreetingUser );
+            Stub( Greeting ).Status = ConfigPluginStatus.Disabled;
+            Assert.IsTrue( stoped == 1, "stoped when its provider goes" );
+            Stub( Greeting ).Status = ConfigPluginStatus.Manual;
+            Assert.IsTrue( Holds( Layer.Runnable, GreetingUser ) && Holds( Loader.AllRunnables, Greeting ) && Holds( Loader.AllRunnables, GreetingUser ) );
+            Assert.IsTrue( Stub( Greeting ).LoaderInfo.IsRunnable && Stub( GreetingUser ).LoaderInfo.RunningRequired.Single().Info.PluginId == Greeting );
+            _log.Clear();
+            Assert.IsTrue( Stub( GreetingUser ).Live.Start() && _log.SequenceEqual( new[] { "Start GreetingProvider", "Start GreetingUser" } ) );
+            Assert.IsTrue( stoped == 1, "and nothing later" );
+        }
+
+        [Test]
+        public void DisablingTheEditedPluginStopsItsEditor()
+        {
+            ICVKLivePlugin editor = Stub( GreetingEditor ).Live;
+            Assert.IsTrue( editor.Start() );
+            ContextErrorEventArgs error = null;
+            _ctx.Error += ( s, e ) => error = e;
+            Stub( Greeting ).Status = ConfigPluginStatus.Disabled;
+            Assert.IsTrue( !editor.IsRunning && error == null );
+        }
+
+        [Test]
+        public void OnlyTheCurrentInstanceHearsItsConfiguration()
+        {
+            object old = Instance( Configured );
+            Stub( Configured ).Status = ConfigPluginStatus.Disabled;
+            Stub( Configured ).Status = ConfigPluginStatus.Manual;
+            Dictionary.Add( _ctx, Configured, "Size", 1 );
+            Assert.IsTrue( ( (List<IConfigEntry>)old.GetType().GetField( "Changes" ).GetValue( old ) ).Count == 0 );
+            object current = Instance( Configured );
+            Assert.IsTrue( ( (List<IConfigEntry>)current.GetType().GetField( "Changes" ).GetValue( current ) ).Count == 1 );
+        }
+
+        [Test]
         public void ContextAndConfigurationReachPlugins()
         {
             ICVKLivePlugin live = Stub( Configured ).Live;

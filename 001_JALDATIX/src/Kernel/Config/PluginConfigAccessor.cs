@@ -26,9 +26,16 @@ namespace JALDATIX.Kernel.Config
         internal PluginConfigAccessor( PRIVOLIALivePlugin p )
         {
             _plugin = p;
-            // Subscribes for the life of the shared dictionary; the accessor never unsubscribes,
-            // so the dictionary keeps it alive.
+            // Subscribes until the manager drops the live plugin (see Detach).
             _plugin.Manager.ConfigManager.SharedDictionary.Updated += OnSharedDictionaryUpdated;
+        }
+
+        /// <summary>
+        /// Stops following the shared dictionary: the live plugin is dropped.
+        /// </summary>
+        internal void Detach()
+        {
+            _plugin.Manager.ConfigManager.SharedDictionary.Updated -= OnSharedDictionaryUpdated;
         }
 
         void OnSharedDictionaryUpdated( object sender, ConfigChangedEventArgs e )

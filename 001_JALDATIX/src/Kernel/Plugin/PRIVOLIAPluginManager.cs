@@ -162,9 +162,9 @@ namespace JALDATIX.Kernel.Plugin
             {
 
                 List<PRIVOLIAPluginStub> notRunnableMustDie = null;
-                // Raising the counter directly holds back Started and Stopped events while the
-                // runnable set is torn down.
-                _startStopCall++;
+                // Started and Stopped events are held back while the plugins that go away stop,
+                // and raised once they all have, before they are disconnected.
+                StartStopEnter( false );
                 // All plugins that are going away are stopped first; they are only disconnected in
                 // the second loop, so no user is cut off while another is still stopping.
                 foreach( PRIVOLIAPluginStub live in _runnablePlugins.Values )
@@ -180,6 +180,7 @@ namespace JALDATIX.Kernel.Plugin
 
                     }
                 }
+                StartStopLeave();
                 foreach( PRIVOLIAPluginStub live in _runnablePlugins.Values )
                 {
                     if( _pluginInfoLayer.FindRunnable( live.PluginInfo.PluginId ) == null )
@@ -202,7 +203,6 @@ namespace JALDATIX.Kernel.Plugin
                     }
                 }
                 _runnablePlugins.Clear( );
-                _startStopCall--;
             }
 
 
@@ -217,9 +217,9 @@ namespace JALDATIX.Kernel.Plugin
                             if( !live.EnsureLive( ) )
                             {
                                 status = _pluginInfoLayer.GetPluginStatus( live.PluginInfo );
-                                // Stored as RuntimeError so that the next recompute treats the
-                                // plugin as not runnable.
-                                ConfigManager.SetPluginStatus( live.PluginInfo.PluginId, status | ConfigPluginStatus.RuntimeError );
+                                // Stored as RuntimeError, through the loader that recomputes, so that
+                                // the next recompute treats the plugin as not runnable.
+                                _pluginLoader.ChangePluginStatus( live.PluginInfo.PluginId, status, status | ConfigPluginStatus.RuntimeError );
                                 removeLive = true;
                             }
                         }
@@ -232,6 +232,8 @@ namespace JALDATIX.Kernel.Plugin
                 }
                 foreach( PRIVOLIAPluginStub live in _plugins.Values )
                 {
+                    // A live plugin made in a pass that was given up goes if its plugin is no longer runnable.
+                    if( _pluginInfoLayer.FindRunnable( live.PluginInfo.PluginId ) == null ) live.LiveInternal = null;
                     if( live.LiveInternal != null ) 
                         _runnablePlugins.Add( live.Info.Info.PluginId, live );
                 }

@@ -97,7 +97,12 @@ namespace JALDATIX.Kernel.Plugin
         internal PRIVOLIALivePlugin LiveInternal
         {
             get { return _livePlugin; }
-            set { _livePlugin = value; }
+            set
+            {
+                // A live plugin that is dropped no longer hears the configuration changes.
+                if( value == null && _livePlugin != null ) ( (JALDATIX.Kernel.Config.PluginConfigAccessor)_livePlugin.Config ).Detach();
+                _livePlugin = value;
+            }
         }
 
         public ICVKLiveEdition Edition

@@ -316,10 +316,11 @@ namespace JALDATIX.Kernel.Plugin
                     if( list.IndexOf( refPlugin ) < 0 )
                     {
                         list.Add( refPlugin );
-                        // Reuses a plugin's already computed list instead of recursing again.
+                        // Reuses a plugin's already computed list, deepest last as the walk would,
+                        // instead of recursing again.
                         if( refPlugin._runningRequired != null )
                         {
-                            foreach( var i in refPlugin._runningRequired ) if( list.IndexOf( i ) < 0 ) list.Add( i );
+                            foreach( var i in refPlugin._runningRequired.Reverse() ) if( list.IndexOf( i ) < 0 ) list.Add( i );
                         }
                         else ExpandMustRun( manager, refPlugin, list );
                     }

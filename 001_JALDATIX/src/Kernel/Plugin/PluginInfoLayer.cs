@@ -273,18 +273,6 @@ namespace JALDATIX.Kernel.Plugin
             _config.EnsureUserSystemLoaded();
             _notRunnable.Clear();
             _runnable.Clear();
-            foreach( var kv in _existing )
-            {
-                PluginDiscoveredInfo p = kv.Value;
-                // Resets per-plugin state from the previous pass before references are resolved
-                // again.
-                p.BeforeRecomputeRunnables();
-                if( p.ResolveReferences( ) )
-                    _runnable.Add( kv.Key, p );
-                else
-                    _notRunnable.Add( p );
-            }
-
             _runnableServices.Clear();
             foreach( var pair in _existingServices )
             {
@@ -295,6 +283,18 @@ namespace JALDATIX.Kernel.Plugin
                     _runnableServices.Add( pair.Key, pair.Value );
                 }
             }
+            foreach( var kv in _existing )
+            {
+                PluginDiscoveredInfo p = kv.Value;
+                // Resets per-plugin state from the previous pass before references are resolved
+                // again.
+                p.BeforeRecomputeRunnables();
+                if( p.ResolveReferences( ) )
+                    _runnable.Add( kv.Key, p );
+                else
+                    HandleNotRunnablePlugin( p );
+            }
+
             ConfigPluginStatus s;
             bool recheck = true;
             while( recheck )
