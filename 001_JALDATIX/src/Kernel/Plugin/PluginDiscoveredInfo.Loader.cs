@@ -33,19 +33,26 @@ namespace JALDATIX.Kernel.Plugin
             var linked = new List<IServiceInfo>();
             foreach( ServiceInfo s in _services )
             {
-                ServiceInfo known;
-                if( !services.TryGetValue( s.Service, out known ) ) services.Add( s.Service, known = s );
+                ServiceInfo known = Known( services, s.Service );
                 known.AddImplementation( this );
                 linked.Add( known );
             }
             _services = new ReadOnlyListOnIList<IServiceInfo>( linked.ToArray() );
             foreach( ServiceReferenceInfo r in _serviceReferences )
             {
-                if( !r.AttemptResolveType() ) continue;
-                ServiceInfo known;
-                if( !services.TryGetValue( r.ResolvedType, out known ) ) services.Add( r.ResolvedType, known = new ServiceInfo( _assembly, r.ResolvedType ) );
-                r._reference = known;
+                if( r.AttemptResolveType() ) r._reference = Known( services, r.ResolvedType );
             }
+        }
+
+        /// <summary>
+        /// A service is known by its interface type and that type's own assembly: a type that no
+        /// discovered assembly gave is known with the assembly it comes from.
+        /// </summary>
+        static ServiceInfo Known( Dictionary<Type, ServiceInfo> services, Type t )
+        {
+            ServiceInfo known;
+            if( !services.TryGetValue( t, out known ) ) services.Add( t, known = new ServiceInfo( PRIVOLIAPluginAssemblyInfo.DoProcess( new FileInfo( t.Assembly.Location ) ), t ) );
+            return known;
         }
 
         internal void Serialize( BinaryWriter w )

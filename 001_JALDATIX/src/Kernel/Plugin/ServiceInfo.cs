@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using D = JALDATIX.Plugin.Discoverer;
 
 namespace JALDATIX.Kernel.Plugin
@@ -14,13 +13,9 @@ namespace JALDATIX.Kernel.Plugin
         readonly Type _service;
         readonly List<D.IPluginInfo> _implementations;
 
-        /// <summary>
-        /// A service is known by its interface type and that type's own assembly, which need not
-        /// be the one where it was found.
-        /// </summary>
         public ServiceInfo( PRIVOLIAPluginAssemblyInfo assembly, Type service )
         {
-            _assembly = assembly.AssemblyFullName == service.Assembly.FullName ? assembly : PRIVOLIAPluginAssemblyInfo.DoProcess( new FileInfo( service.Assembly.Location ) );
+            _assembly = assembly;
             _service = service;
             _implementations = new List<D.IPluginInfo>();
         }
