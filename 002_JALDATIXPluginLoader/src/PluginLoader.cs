@@ -335,10 +335,12 @@ namespace JALDATIX.Plugin.Loader
                 foreach( PluginEditorLoaderInfo e in _pluginEditors.Values )
                 {
                     ConfigPluginStatus status = _config.GetPluginStatus( e.Info.PluginId, e.Info.DefaultPluginStatus );
-                    // An editor is runnable only while the plugin it edits is still runnable and
-                    // its own type loads, so demoting a plugin cascades to its editors on the next
-                    // pass.
-                    if( ( !_runnablePluginsCollection.Contains( e.EditorOf ) || !e.EnsureTypeLoaded() ) && !_notRunnableEditorsCollection.Contains( e ) )
+                    // An editor is runnable only while the plugin it edits is still runnable, its
+                    // own type loads and each service it references as MustExist is runnable, so
+                    // demoting a plugin or a service cascades to its editors on the next pass.
+                    if( ( !_runnablePluginsCollection.Contains( e.EditorOf ) || !e.EnsureTypeLoaded()
+                        || e.ServiceReferences.Any( r => ( r.Info.Requirements & PluginRequirements.MustExist ) != 0 && !_runnableServicesCollection.Contains( r.Reference ) ) )
+                        && !_notRunnableEditorsCollection.Contains( e ) )
                     {
                         _notRunnableEditorsCollection.Add( e );
                         _runnableEditorsCollection.Remove( e );

@@ -102,6 +102,13 @@ namespace PRIVOLIA.MoreTestPlugins
         public IChainB Next { get; set; }
     }
 
+    // D needs no clock; its editor needs one.
+    [PRIVOLIAPluginEditorInfo( "{22222222-0000-0000-0000-000000000013}", PublicName = "DEditor", Version = "1.0",
+        EditorOf = "{22222222-0000-0000-0000-000000000005}", AvailableTypes = ConfigTypeDescriptor.Context )]
+    public class DEditor : AlarmEditor
+    {
+    }
+
     [PRIVOLIAPluginInfo( "{22222222-0000-0000-0000-000000000009}", PublicName = "Throwing", Version = "1.0" )]
     public class Throwing : LoggedPlugin, IThrowing
     {

@@ -12,8 +12,8 @@ namespace PRIVOLIA.Tests.Runtime
 {
     /// <summary>
     /// The plugins of the MorePlugins folder: a service from a contracts assembly with two
-    /// implementations, a chain A, B, C, D, a plugin that cannot be built and one whose reference
-    /// cannot be resolved.
+    /// implementations and editors that need it, a chain A, B, C, D, a plugin that cannot be
+    /// built and one whose reference cannot be resolved.
     /// </summary>
     [TestFixture]
     public class TestMorePlugins : RuntimeTestBase
@@ -30,6 +30,7 @@ namespace PRIVOLIA.Tests.Runtime
         static readonly Guid ThrowingUser = new Guid( "22222222-0000-0000-0000-000000000010" );
         static readonly Guid Unresolved = new Guid( "22222222-0000-0000-0000-000000000011" );
         static readonly Guid UnresolvedUser = new Guid( "22222222-0000-0000-0000-000000000012" );
+        static readonly Guid DEditor = new Guid( "22222222-0000-0000-0000-000000000013" );
 
         List<ContextErrorEventArgs> _errors;
         List<string> _log;
@@ -84,6 +85,23 @@ namespace PRIVOLIA.Tests.Runtime
             Assert.IsTrue( _ctx.PluginManager[AlarmEditor].LoaderInfo.AsEditorInfo != null );
             Assert.IsTrue( Live( AlarmEditor ).Start() && Live( ClockA ).IsRunning );
             Assert.IsTrue( Property( Instance( AlarmEditor ), "Clock" ) == Instance( ClockA ) );
+        }
+
+        [Test]
+        public void AnEditorWhoseRequiredServiceGoesIsNotRunnable()
+        {
+            _ctx.PluginManager[D].Status = ConfigPluginStatus.AutomaticStart;
+            _ctx.PluginManager[DEditor].Status = ConfigPluginStatus.AutomaticStart;
+            _ctx.PluginManager.AutoStart( false );
+            _ctx.PluginManager[ClockA].Status = ConfigPluginStatus.Disabled;
+            _ctx.PluginManager[ClockB].Status = ConfigPluginStatus.Disabled;
+            Assert.IsFalse( Holds( Layer.Runnable, DEditor ) || Holds( Loader.AllRunnables, DEditor ) );
+            Assert.IsTrue( RunnableInBoth( D ) && Live( D ).IsRunning );
+
+            _ctx.PluginManager[ClockA].Status = ConfigPluginStatus.Manual;
+            _log.Clear();
+            Assert.IsTrue( RunnableInBoth( DEditor ) && Live( DEditor ).Start() && _log.SequenceEqual( new[] { "ClockA" } ) );
+            Assert.IsTrue( Property( Instance( DEditor ), "Clock" ) == Instance( ClockA ) );
         }
 
         [Test]
