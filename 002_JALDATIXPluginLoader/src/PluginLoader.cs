@@ -189,13 +189,14 @@ namespace JALDATIX.Plugin.Loader
 
         void RecomputeFromAssemblies()
         {
-            // Every map is cleared so each discovery rebuilds the whole graph; loader infos from a
-            // previous discovery are not reused.
+            // Every map and the existing list are cleared so each discovery rebuilds the whole graph;
+            // loader infos from a previous discovery are not reused.
             _servicesReferences.Clear();
             _services.Clear();
             _plugins.Clear();
             _assemblies.Clear();
             _pluginEditors.Clear();
+            _existingsCollection.Clear();
             foreach( IAssemblyInfo assembly in _discoverer.PluginOrServiceAssemblies )
             {
                 RegisterAssembly( assembly );
@@ -335,10 +336,12 @@ namespace JALDATIX.Plugin.Loader
                 foreach( PluginEditorLoaderInfo e in _pluginEditors.Values )
                 {
                     ConfigPluginStatus status = _config.GetPluginStatus( e.Info.PluginId, e.Info.DefaultPluginStatus );
-                    // An editor is runnable only while the plugin it edits is still runnable, its
-                    // own type loads and each service it references as MustExist is runnable, so
-                    // demoting a plugin or a service cascades to its editors on the next pass.
-                    if( ( !_runnablePluginsCollection.Contains( e.EditorOf ) || !e.EnsureTypeLoaded()
+                    // An editor is runnable only while it is neither disabled nor failed, the plugin
+                    // it edits is still runnable, its own type loads and each service it references
+                    // as MustExist is runnable, so demoting a plugin or a service cascades to its
+                    // editors on the next pass.
+                    if( ( status == ConfigPluginStatus.Disabled || ( status & ConfigPluginStatus.RuntimeError ) != 0
+                        || !_runnablePluginsCollection.Contains( e.EditorOf ) || !e.EnsureTypeLoaded()
                         || e.ServiceReferences.Any( r => ( r.Info.Requirements & PluginRequirements.MustExist ) != 0 && !_runnableServicesCollection.Contains( r.Reference ) ) )
                         && !_notRunnableEditorsCollection.Contains( e ) )
                     {

@@ -69,7 +69,9 @@ namespace JALDATIX.Plugin.Loader
                 {
                     if( AssemblyInfo.EnsureAssemblyLoaded() )
                     {
-                        _type = AssemblyInfo.LoadedAssembly.GetType( Info.ServiceFullName );
+                        // With throwOnError, a missing type throws and the catch below stores its
+                        // message, so a null type always comes with an ErrorMessage.
+                        _type = AssemblyInfo.LoadedAssembly.GetType( Info.ServiceFullName, throwOnError: true );
                         ErrorMessage = null;
                     }
                     else
@@ -110,11 +112,13 @@ namespace JALDATIX.Plugin.Loader
             }
             if( _implementationsCollection == null ) _implementationsCollection = new List<IPluginLoaderInfo>();
             // Moving from one item to two: the backing list may still hold items from an earlier
-            // time, so it is cleared and seeded with the current single item.
+            // time, so it is cleared and seeded with the current single item, read first since
+            // the view may be over that list.
             if( _implementations.Count == 1 )
             {
+                IPluginLoaderInfo single = _implementations[0];
                 _implementationsCollection.Clear();
-                _implementationsCollection.Add( _implementations[0] );
+                _implementationsCollection.Add( single );
             }
             _implementationsCollection.Add( info );
             _implementations = new ReadOnlyListOnIList<IPluginLoaderInfo>( _implementationsCollection );

@@ -28,6 +28,14 @@ namespace PRIVOLIA.MoreTestPlugins
     {
     }
 
+    public interface IOptionalB : ICKService
+    {
+    }
+
+    public interface IOptionalC : ICKService
+    {
+    }
+
     /// <summary>
     /// Writes each start in a log that the tests read.
     /// </summary>
@@ -100,6 +108,37 @@ namespace PRIVOLIA.MoreTestPlugins
     {
         [Service( PluginRequirements.Running )]
         public IChainB Next { get; set; }
+    }
+
+    // OptionalC comes before OptionalB, and OptionalB before OptionalA, as for the chain above.
+    [PRIVOLIAPluginInfo( "{22222222-0000-0000-0000-000000000014}", PublicName = "OptionalC", Version = "1.0" )]
+    public class OptionalC : LoggedPlugin, IOptionalC
+    {
+        [Service( PluginRequirements.TryStart )]
+        public IChainD Next { get; set; }
+    }
+
+    [PRIVOLIAPluginInfo( "{22222222-0000-0000-0000-000000000015}", PublicName = "OptionalB", Version = "1.0" )]
+    public class OptionalB : LoggedPlugin, IOptionalB
+    {
+        [Service( PluginRequirements.TryStart )]
+        public IOptionalC Next { get; set; }
+    }
+
+    [PRIVOLIAPluginInfo( "{22222222-0000-0000-0000-000000000016}", PublicName = "OptionalA", Version = "1.0" )]
+    public class OptionalA : LoggedPlugin
+    {
+        [Service( PluginRequirements.TryStart )]
+        public IOptionalB Next { get; set; }
+    }
+
+    [PRIVOLIAPluginInfo( "{22222222-0000-0000-0000-000000000017}", PublicName = "FaultyStop", Version = "1.0" )]
+    public class FaultyStop : LoggedPlugin
+    {
+        public override void Stop()
+        {
+            throw new InvalidOperationException( "Stop failed." );
+        }
     }
 
     // D needs no clock; its editor needs one.

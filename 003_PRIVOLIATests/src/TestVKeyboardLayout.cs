@@ -102,7 +102,7 @@ namespace PRIVOLIA.Tests
             int countBefore = currentLayout.Zones.Count;
             currentLayout.FindOrCreateZone("testCreateZone");
             Assert.IsTrue(countBefore+1 == currentLayout.Zones.Count,"Zone was not added");
-            // Repeats the count check; calling FindOrCreateZone again is not exercised here.
+            currentLayout.FindOrCreateZone("testCreateZone");
             Assert.IsTrue(countBefore+1 == currentLayout.Zones.Count,"Zone was not find");
             Assert.IsTrue(currentLayout.FindZone("testCreateZone") != null,"zone was not find");
         }

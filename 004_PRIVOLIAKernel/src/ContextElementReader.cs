@@ -56,9 +56,9 @@ namespace PRIVOLIA.Kernel
             }
         }
 
-        internal void Read(XmlContextSerializable cObject)
+        internal bool Read(XmlContextSerializable cObject)
         {
-            cObject.Read(_xr, _dicReader);
+            return cObject.Read(_xr, _dicReader);
         }
 
 
@@ -93,12 +93,12 @@ namespace PRIVOLIA.Kernel
 
         /// <summary>
         /// Advances at least one node, then continues until the reader is back on a direct child of
-        /// the root.
+        /// the root, or on the root's end after its last child.
         /// </summary>
         internal void ReadToNextElement()
         {
             _xr.Read();
-            while (_xr.Depth != 1) _xr.Read();
+            while (_xr.Depth > 1) _xr.Read();
         }
 
         internal Boolean End

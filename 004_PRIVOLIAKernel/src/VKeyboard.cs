@@ -74,13 +74,15 @@ namespace PRIVOLIA.Kernel
 			return true;
 		}
 		/// <summary>
-		/// Needs a non-null Holder both to pick a unique name and to serialize. The result of Paste
-		/// is not checked, so a failed paste still returns a partly filled keyboard.
+		/// Needs a non-null Holder both to pick a unique name and to serialize. Returns null when the
+		/// paste fails, rather than a partly filled keyboard.
 		/// </summary>
 		public VKeyboard Clone()
 		{
             VKeyboard newK = new VKeyboard(Holder.EnsureUniqueName(Name));
-			newK.Paste(Copy(), Holder);
+			if( !newK.Paste(Copy(), Holder) ) return null;
+			// Paste reads this keyboard's name: the clone takes the unique one back.
+			newK._name = Holder.EnsureUniqueName(Name);
 			return newK;
 		}
 
@@ -447,6 +449,8 @@ namespace PRIVOLIA.Kernel
 			// previousMode is missing, newMode already exists or the two are equal.
 			if( _modes.Contains( previousMode ) && !_modes.Contains( newMode ) && previousMode != newMode )
 			{
+				// As in AddMode, '+' joins modes in SetCurrentMode.
+				if( newMode != null && newMode.IndexOf( '+' ) >= 0 ) throw new ArgumentException( "Must not be a composite mode (i.e. contains +)", "newMode" );
 				_modes.Add( newMode );
 				foreach( VKeyboardZone z in _zones.Values )
 				{

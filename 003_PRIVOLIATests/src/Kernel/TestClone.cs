@@ -20,11 +20,11 @@ namespace PRIVOLIA.Tests.Kernel
         [Test]
         public void TestCloneKeyboard()
         {
-            // Passes when cloning every keyboard completes without throwing; the clones are not
-            // compared.
+            // Each clone has a name that no keyboard of the context has.
             foreach (VKeyboard vkb in _ctx)
             {
                 VKeyboard clone = vkb.Clone();
+                Assert.IsTrue(_ctx[clone.Name] == null);
             }
         }
         public void TestVActualKeyClone()

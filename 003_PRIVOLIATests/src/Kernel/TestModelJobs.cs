@@ -103,5 +103,15 @@ namespace PRIVOLIA.Tests.Kernel
             VKeyboard kb = new PRIVOLIAContext().Add( new VKeyboard( "kb" ) );
             Assert.IsTrue( kb.FindOrCreateZone( " Z " ) == kb.FindOrCreateZone( " Z " ) );
         }
+
+        [Test, Timeout( 10000 )]
+        public void ReadingOnFromTheLastElementEnds()
+        {
+            using( ContextElementReader r = ContextElementReader.Create( TestBase.GetBasicContext(), "<PRIVOLIAElements><A/></PRIVOLIAElements>" ) )
+            {
+                r.ReadToNextElement();
+                Assert.IsTrue( r.End );
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using JALDATIX;
 using JALDATIX.Kernel.Plugin;
 using JALDATIX.Plugin;
+using JALDATIX.Plugin.Loader;
 using NUnit.Framework;
 
 namespace PRIVOLIA.Tests.Runtime
@@ -30,6 +31,9 @@ namespace PRIVOLIA.Tests.Runtime
             Assert.IsTrue( r.PropertyName == "Greeting" && r.ResolvedType.Name == "IGreetingService" && r.Requirements == PluginRequirements.Running );
             IAssemblyInfo bad = d.AllAssemblies.Single( a => Path.GetFileName( a.FileName ) == "NotAnAssembly.dll" );
             Assert.IsTrue( bad.LoadError != null && !bad.HasPluginsOrServices );
+            MemoryStream m = new MemoryStream();
+            ( (PRIVOLIAPluginAssemblyInfo)greeting.AssemblyInfo ).Serialize( new BinaryWriter( m ) );
+            Assert.IsTrue( m.Length > 0, "a loaded assembly serializes" );
         }
 
         [Test]
@@ -37,6 +41,9 @@ namespace PRIVOLIA.Tests.Runtime
         {
             Assert.IsFalse( Holds( Layer.Runnable, OrphanUser ) || Holds( Loader.AllRunnables, OrphanUser ), "its required service has no implementation" );
             Assert.IsTrue( Holds( Layer.Runnable, GreetingEditor ) && Holds( Loader.EditorsRunnable, GreetingEditor ) );
+            Assert.IsTrue( _ctx.PluginManager[OrphanUser].Edition == null, "no live plugin, no edition" );
+            _ctx.PluginManager[GreetingEditor].Status = ConfigPluginStatus.Disabled;
+            Assert.IsFalse( Holds( Layer.Runnable, GreetingEditor ) || Holds( Loader.AllRunnables, GreetingEditor ), "a disabled editor" );
 
             _ctx.PluginManager[Greeting].Status = ConfigPluginStatus.Disabled;
             foreach( Guid id in new[] { Greeting, GreetingUser, GreetingEditor } )
@@ -71,6 +78,22 @@ namespace PRIVOLIA.Tests.Runtime
             _ctx.PluginManager[Refuser].Status = ConfigPluginStatus.Disabled;
             Assert.IsTrue( Loader.RunnableEditorsFor( new[] { "Keyboard" } ).Single().Info.PluginId == GreetingEditor, "once after a recompute" );
             Assert.IsTrue( Loader.RunnableEditorsFor( new[] { "Key" } ).Count == 0 );
+        }
+
+        [Test]
+        public void AServiceKeepsItsImplementationsAndTellsAMissingType()
+        {
+            IPluginLoaderInfo[] p = Loader.AllRunnables.Take( 3 ).ToArray();
+            ServiceLoaderInfo s = new ServiceLoaderInfo( null, null );
+            s.AddImplementation( p[0] );
+            s.AddImplementation( p[1] );
+            s.RemoveImplementation( p[0] );
+            s.AddImplementation( p[2] );
+            Assert.IsTrue( s.Implementations.SequenceEqual( new[] { p[1], p[2] } ) );
+
+            ServiceInfo info = new ServiceInfo( PRIVOLIAPluginAssemblyInfo.DoProcess( new FileInfo( GetType().Assembly.Location ) ), typeof( IPluginLoader ) );
+            s = new ServiceLoaderInfo( info, new AssemblyLoaderInfo( info.AssemblyInfo ) );
+            Assert.IsTrue( !s.EnsureTypeLoaded() && s.ErrorMessage != null, "the assembly has no such type" );
         }
 
         [Test]

@@ -31,6 +31,10 @@ namespace PRIVOLIA.Tests.Runtime
         static readonly Guid Unresolved = new Guid( "22222222-0000-0000-0000-000000000011" );
         static readonly Guid UnresolvedUser = new Guid( "22222222-0000-0000-0000-000000000012" );
         static readonly Guid DEditor = new Guid( "22222222-0000-0000-0000-000000000013" );
+        static readonly Guid OptionalC = new Guid( "22222222-0000-0000-0000-000000000014" );
+        static readonly Guid OptionalB = new Guid( "22222222-0000-0000-0000-000000000015" );
+        static readonly Guid OptionalA = new Guid( "22222222-0000-0000-0000-000000000016" );
+        static readonly Guid FaultyStop = new Guid( "22222222-0000-0000-0000-000000000017" );
 
         List<ContextErrorEventArgs> _errors;
         List<string> _log;
@@ -105,12 +109,24 @@ namespace PRIVOLIA.Tests.Runtime
         }
 
         [Test]
-        public void RequiredPluginsStartDeepestFirst()
+        public void RequiredAndOptionalPluginsStartDeepestFirst()
         {
             Guid[] dcb = new[] { D, C, B };
             Assert.IsTrue( Loader.AllRunnables.Single( p => p.Info.PluginId == A ).RunningRequired.Select( p => p.Info.PluginId ).SequenceEqual( dcb ) );
             Assert.IsTrue( Layer.Runnable.Single( p => p.Info.PluginId == A ).RunningRequired.Select( p => p.Info.PluginId ).SequenceEqual( dcb ) );
             Assert.IsTrue( Live( A ).Start() && _log.SequenceEqual( new[] { "D", "C", "B", "A" } ) );
+            Guid[] optional = new[] { D, OptionalC, OptionalB };
+            Assert.IsTrue( Layer.Runnable.Single( p => p.Info.PluginId == OptionalA ).RunningOptional.Select( p => p.Info.PluginId ).SequenceEqual( optional ) );
+        }
+
+        [Test]
+        public void AStopThatThrowsIsAStop()
+        {
+            int stoped = 0;
+            _ctx.PluginManager[FaultyStop].Stoped += ( s, e ) => stoped++;
+            Assert.IsTrue( Live( FaultyStop ).Start() );
+            Live( FaultyStop ).Stop();
+            Assert.IsTrue( stoped == 1 && !Live( FaultyStop ).IsRunning && _errors.Single().Message == "Stop failed." );
         }
 
         [Test]

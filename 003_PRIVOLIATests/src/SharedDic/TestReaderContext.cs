@@ -45,8 +45,7 @@ namespace PRIVOLIA.Tests.SharedDic
 			// early if that namespace changes.
 			Assert.IsTrue( typeof(TestEnumValues).AssemblyQualifiedName.StartsWith( "PRIVOLIA.Tests.SharedDic.TestEnumValues," ), "Namespace MUST BE PRIVOLIA.Tests.SharedDic (or this ISimpleTypeFinder.ResolveType implementation must be updated accordingly)." );
             if (assemblyQualifiedName.StartsWith("PRIVOLIA.Tests.SharedDic.SerializableObject,")) return typeof(SerializableObject);
-            // Stored ArrayList entries are read back as XmlSerializableObject, not as ArrayList.
-            if (assemblyQualifiedName.StartsWith("System.Collections.ArrayList,")) return typeof(XmlSerializableObject);
+            if (assemblyQualifiedName.StartsWith("System.Collections.ArrayList,")) return typeof(ArrayList);
 			if( assemblyQualifiedName.StartsWith( "PRIVOLIA.Tests.SharedDic.XmlSerializableObject," ) ) return typeof(XmlSerializableObject);
 			if( assemblyQualifiedName.StartsWith( "PRIVOLIA.Tests.SharedDic.XmlSerializableObjectAttributeOnly," ) ) return typeof(XmlSerializableObjectAttributeOnly);
 			if( assemblyQualifiedName.StartsWith( "PRIVOLIA.Tests.SharedDic.TestEnumValues," ) ) return typeof(TestEnumValues);

@@ -40,13 +40,15 @@ namespace PRIVOLIA.Tests.Xml
             _ctx.ContextLoad(p);
           
             //Reading the default xml file            
-            XmlReader First = XmlReader.Create(_ctx.DefaultXmlStream);
+            XmlReader First = XmlReader.Create(_ctx.DefaultXmlStream, new XmlReaderSettings { CloseInput = true });
 
             //Reading the new xml file
             XmlReader Second = XmlReader.Create(p);
 
             //Validating loaded object
             IsBasicContextStructure(_ctx);
+            First.Close();
+            Second.Close();
         }
 
 

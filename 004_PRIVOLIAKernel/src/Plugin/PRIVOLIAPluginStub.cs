@@ -92,7 +92,7 @@ namespace PRIVOLIA.Kernel.Plugin
 		/// <summary>
 		/// Gets the <see cref="ICVKLiveEdition"/> if object has been opened.
 		/// </summary>
-		public ICVKLiveEdition				Edition										{ get { return _livePlugin.Edition; } }
+		public ICVKLiveEdition				Edition										{ get { return _livePlugin != null ? _livePlugin.Edition : null; } }
 	
 		internal PRIVOLIAPluginManager		Manager										{ get { return _manager; } }
 	

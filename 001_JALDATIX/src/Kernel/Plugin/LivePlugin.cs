@@ -290,8 +290,8 @@ namespace JALDATIX.Kernel.Plugin
 
         #region DisconectFromServices (internal)
         /// <summary>
-        /// Clears every service property on this plugin; each failure is reported and the loop goes
-        /// on.
+        /// Clears every service property on this plugin; a property absent on the plugin type is
+        /// skipped, each failure is reported and the loop goes on.
         /// </summary>
         internal void DisconectFromServices()
         {
@@ -301,6 +301,7 @@ namespace JALDATIX.Kernel.Plugin
                 Type t = _stub.LoaderInfo.Type;
                     
                 PropertyInfo pi = t.GetProperty(r.Info.Info.PropertyName);
+                if( pi == null ) continue;
 
                 try
                 {
@@ -339,6 +340,7 @@ namespace JALDATIX.Kernel.Plugin
                                 Type t = s.LoaderInfo.Type;
                                     
                                 PropertyInfo pi = t.GetProperty(r.Info.Info.PropertyName);
+                                if( pi == null ) continue;
 
                                 try
                                 {
@@ -527,6 +529,8 @@ namespace JALDATIX.Kernel.Plugin
                 }
                 catch( Exception e )
                 {
+                    // Not running: the configuration handler hooked before Start goes again.
+                    RegisterConfigChanged( false );
                     _lastError = e.Message;
                     Context.RaiseError( _plugin, e );
                 }
@@ -605,19 +609,26 @@ namespace JALDATIX.Kernel.Plugin
                 // Cleared first, so IsRunning is false even if Stop throws.
                 _running = false;
                 RegisterConfigChanged( false );
-                _plugin.Stop();
+                // Set before Stop: the stop is reported, and the dependants below stop, even if Stop throws.
                 _stub._runningStatusChanged = true;
-                // Here we do not let the _lastError be the error that will be raised by the _plugin.Stop() here.
-                _lastError = null;
-                // If not called by a depandant plugin and if this one is no more runnable, then stops
-                // all others where we are RunningRequired.
-                if( !internalCall && !Manager.PluginLoader.AllRunnables.Contains( _stub.LoaderInfo ) )
+                try
                 {
-                    PRIVOLIALivePlugin r;
-                    foreach( IPluginLoaderInfo a in _stub.LoaderInfo.StoppedRequired )
+                    _plugin.Stop();
+                    // Here we do not let the _lastError be the error that will be raised by the _plugin.Stop() here.
+                    _lastError = null;
+                }
+                finally
+                {
+                    // If not called by a depandant plugin and if this one is no more runnable, then stops
+                    // all others where we are RunningRequired.
+                    if( !internalCall && !Manager.PluginLoader.AllRunnables.Contains( _stub.LoaderInfo ) )
                     {
-                        r = Manager.FindLivePlugin( a );
-                        if( r != null ) r.DoStop( true );
+                        PRIVOLIALivePlugin r;
+                        foreach( IPluginLoaderInfo a in _stub.LoaderInfo.StoppedRequired )
+                        {
+                            r = Manager.FindLivePlugin( a );
+                            if( r != null ) r.DoStop( true );
+                        }
                     }
                 }
             }

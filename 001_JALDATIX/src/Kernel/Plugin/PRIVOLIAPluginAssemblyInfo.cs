@@ -80,11 +80,12 @@ namespace JALDATIX.Kernel.Plugin
         {
             w.Write( _fileName );
             w.Write( _assemblyFullName );
-            w.Write( _loadError );
+            // An empty error stands for a successful load: the writer takes no null string.
+            w.Write( _loadError ?? string.Empty );
             if( _loadError == null )
             {
                 w.Write( _services.Count );
-                foreach( Type t in _services ) w.Write( t.FullName );
+                foreach( IServiceInfo s in _services ) w.Write( s.Service.FullName );
                 w.Write( _plugins.Count );
                 foreach( PluginDiscoveredInfo p in _plugins ) p.Serialize( w );
             }

@@ -77,15 +77,21 @@ namespace JALDATIX.Kernel.Plugin
                 // Entering with true throws if a start or stop is already in progress, so calls
                 // cannot nest.
                 StartStopEnter( true );
-                foreach( var entry in _runnablePlugins.Values )
+                try
                 {
-                    if( entry.Status == ConfigPluginStatus.Running )
+                    foreach( var entry in _runnablePlugins.Values )
                     {
-                        entry.LiveInternal.DoStart();
+                        if( entry.Status == ConfigPluginStatus.Running )
+                        {
+                            entry.LiveInternal.DoStart();
+                        }
                     }
+                    _hasRunOnce = true;
                 }
-                _hasRunOnce = true;
-                StartStopLeave( );
+                finally
+                {
+                    StartStopLeave( );
+                }
             }
         }
 

@@ -107,8 +107,8 @@ namespace JALDATIX.Kernel.Plugin
 
         public ICVKLiveEdition Edition
         {
-            // Throws when there is no live instance.
-            get { return _livePlugin.Edition; }
+            // Null when there is no live instance.
+            get { return _livePlugin != null ? _livePlugin.Edition : null; }
         }
 
         internal PRIVOLIAPluginManager Manager

@@ -245,7 +245,7 @@ namespace JALDATIX.Kernel.Plugin
                 // A standalone .ico resource is used only when the resource file gave no icon.
                 if( (pInfo.Icon == default( Icon )) && imgName != string.Empty )
                 {
-                    pInfo.Icon = new Icon( t.Assembly.GetManifestResourceStream( imgName ) );
+                    using( System.IO.Stream icon = t.Assembly.GetManifestResourceStream( imgName ) ) pInfo.Icon = new Icon( icon );
                 }
             }
             catch( Exception )
@@ -350,9 +350,10 @@ namespace JALDATIX.Kernel.Plugin
                     if( refPlugin != null && list.IndexOf( refPlugin ) < 0 && _runningRequired.IndexOf( refPlugin ) < 0 )
                     {
                         list.Add( refPlugin );
+                        // Reuses a plugin's already computed list, deepest last as the walk would.
                         if( refPlugin._runningOptional != null )
                         {
-                            foreach( var i in refPlugin._runningOptional ) if( list.IndexOf( i ) < 0 ) list.Add( i );
+                            foreach( var i in refPlugin._runningOptional.Reverse() ) if( list.IndexOf( i ) < 0 && _runningRequired.IndexOf( i ) < 0 ) list.Add( i );
                         }
                         else ExpandTryStart( manager, refPlugin, list );
                     }

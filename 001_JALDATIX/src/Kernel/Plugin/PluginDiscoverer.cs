@@ -72,7 +72,7 @@ namespace JALDATIX.Kernel.Plugin
         /// <summary>
         /// Finds a type in the discovered assembly of that name.
         /// </summary>
-        internal Type ResolveType( string assemblyName, string typeName, bool throwOnError )
+        internal Type ResolveType( string typeName, string assemblyName, bool throwOnError )
         {
             string name = new AssemblyName( assemblyName ).Name;
             foreach( IAssemblyInfo a in Real.AllAssemblies )

@@ -475,9 +475,9 @@ namespace JALDATIX.Kernel.Plugin
                 {
                     try
                     {
+                        String typeNameOnly = assemblyQualifiedTypeName.Substring( 0, postNameSeparatorIndex );
                         // Skips the comma and the single space assumed to follow it.
-                        String typeNameOnly = assemblyQualifiedTypeName.Substring( postNameSeparatorIndex + 2 );
-                        String assemblyName = assemblyQualifiedTypeName.Substring( 0, postNameSeparatorIndex );
+                        String assemblyName = assemblyQualifiedTypeName.Substring( postNameSeparatorIndex + 2 );
                         result = _discoverer.ResolveType( typeNameOnly, assemblyName, throwOnError );
                     }
                     catch( Exception )
