@@ -1,5 +1,4 @@
 using System;
-using PRIVOLIA.Plugins;
 
 namespace PRIVOLIA.Plugins
 {

@@ -67,7 +67,7 @@ namespace JALDATIX.Kernel.Plugin
             _configAccessor = new PluginConfigAccessor( this );
             // Instantiates the plugin type through its public parameterless constructor; a failure
             // here propagates out of the constructor, since nothing catches it.
-            _plugin = (JALDATIX.Plugin.IPlugin)Activator.CreateInstance(Stub.LoaderInfo.Type);
+            _plugin = (IPlugin)Activator.CreateInstance(Stub.LoaderInfo.Type);
         }
 
         /// <summary>
@@ -544,12 +544,10 @@ namespace JALDATIX.Kernel.Plugin
         private bool StartReferencedPlugins()
         {
             PRIVOLIALivePlugin r;
-            IPluginLoaderInfo a;
             // A required plugin that fails aborts the start and leaves this plugin stopped;
             // plugins already started here remain running.
-            foreach( IPluginLoaderInfo h in _stub.LoaderInfo.RunningRequired )
+            foreach( IPluginLoaderInfo a in _stub.LoaderInfo.RunningRequired )
             {
-                a = h;
                 r = Manager.FindLivePlugin( a );
                 Debug.Assert( r != null, "Since it is required to run, then it exists." );
                 if( !r.DoStart( true ) )
@@ -559,9 +557,8 @@ namespace JALDATIX.Kernel.Plugin
                 }
             }
             // Optional plugins are started when they exist, and their failures are ignored.
-            foreach( IPluginLoaderInfo f in _stub.LoaderInfo.RunningOptional )
+            foreach( IPluginLoaderInfo a in _stub.LoaderInfo.RunningOptional )
             {
-                a = f;
                 r = Manager.FindLivePlugin( a );
                 if( r != null ) r.DoStart( true );
             }

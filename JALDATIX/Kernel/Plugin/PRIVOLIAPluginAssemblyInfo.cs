@@ -64,16 +64,14 @@ namespace JALDATIX.Kernel.Plugin
         /// <returns>A PRIVOLIAPluginAssemblyInfo, with its <see cref="LoadError"/> set on error.</returns>
         internal static PRIVOLIAPluginAssemblyInfo DoProcess( FileInfo f )
         {
-            PRIVOLIAPluginAssemblyInfo a;
             try
             {
                 return new PRIVOLIAPluginAssemblyInfo( Assembly.LoadFrom( f.FullName ), f.FullName );
             }
             catch( Exception ex )
             {
-                a = new PRIVOLIAPluginAssemblyInfo( f.FullName, ex.Message );
+                return new PRIVOLIAPluginAssemblyInfo( f.FullName, ex.Message );
             }
-            return a;
         }
 
         internal void Serialize( BinaryWriter w )

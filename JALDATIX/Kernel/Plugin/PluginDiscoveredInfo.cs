@@ -100,8 +100,7 @@ namespace JALDATIX.Kernel.Plugin
                 // this plugin implements.
                 if( typeof( ICKService ) != i && typeof( ICKService ).IsAssignableFrom( i ) )
                 {
-                    ServiceInfo serviceInfo = new ServiceInfo( _assembly, i );
-                    list.Add( serviceInfo );
+                    list.Add( new ServiceInfo( _assembly, i ) );
                 }
             }
             return new ReadOnlyListOnIList<IServiceInfo>( list.ToArray() );
@@ -199,10 +198,7 @@ namespace JALDATIX.Kernel.Plugin
                 object[] attrs = p.GetCustomAttributes( typeof( ServiceAttribute ), true );
                 if( attrs.Length > 0 )
                 {
-                    var attr = (ServiceAttribute)attrs[0];
-                    IServiceReferenceInfo refInfo = new ServiceReferenceInfo( this, p, attr );
-
-                    refs.Add( refInfo );
+                    refs.Add( new ServiceReferenceInfo( this, p, (ServiceAttribute)attrs[0] ) );
                 }
             }
             return new ReadOnlyListOnIList<IServiceReferenceInfo>( refs.ToArray() );

@@ -310,7 +310,7 @@ namespace JALDATIX.Plugin.Loader
                     // A plugin is demoted when the user disabled it, it could not be created, its info
                     // has an error, or its type cannot be loaded. The Contains check keeps a plugin
                     // that is already not runnable from being handled twice.
-                    if( ( status == ConfigPluginStatus.Disabled || ( status & ConfigPluginStatus.RuntimeError ) != 0 || ( p.Info ).HasError || !p.EnsureTypeLoaded() ) && !_notRunnablePluginsCollection.Contains( p ) )
+                    if( ( status == ConfigPluginStatus.Disabled || ( status & ConfigPluginStatus.RuntimeError ) != 0 || p.Info.HasError || !p.EnsureTypeLoaded() ) && !_notRunnablePluginsCollection.Contains( p ) )
                     {
                         HandleNotRunnablePlugin( p );
                         recompute = true;
